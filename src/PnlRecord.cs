@@ -1,4 +1,3 @@
-using ALib.Math.Statistics;
 
 namespace DataEditor.Misc
 
