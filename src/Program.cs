@@ -1,5 +1,6 @@
 using ALib;
 using ALib.Data.CSVOperation;
+using DataEditor.Misc.DailyData.StasWindStocks;
 using System;
 using System.Collections.Generic;
 
@@ -21,8 +22,8 @@ namespace DataEditor.Misc
                 // reports.
                 if (args[0].ToLower() == "gencpa")
                 {
-                    string input = @"GenCPA\Input";
-                    string output = @"GenCPA\Output";
+                    string input = @"GenCPA/Input";
+                    string output = @"GenCPA/Output";
                     // Arguments 1 to 7 are positional and parsed with the current culture, so the
                     // decimal separator follows the machine locale.
                     double weibullK = double.Parse(args[1]);
@@ -38,8 +39,8 @@ namespace DataEditor.Misc
                 }
                 if (args[0].ToLower() == "genpairx")
                 {
-                    string input = @"GenPairX\Input";
-                    string output = @"GenPairX\Output";
+                    string input = @"GenPairX/Input";
+                    string output = @"GenPairX/Output";
                     double weibullK = double.Parse(args[1]);
                     double weibullLambda = double.Parse(args[2]);
                     int memoryFactorCof = int.Parse(args[3]);
@@ -57,33 +58,33 @@ namespace DataEditor.Misc
                 {
                     // ProductInfo.csv is semicolon-separated; column 0 is the symbol and column 6
                     // is the tick size, and every row is treated as data.
-                    List<string[]> productInfo = CSVEditor.Open($@"..\{args[1]}\ProductInfo.csv", ";");
+                    List<string[]> productInfo = CSVEditor.Open($@"../{args[1]}/ProductInfo.csv", ";");
                     foreach (string[] item in productInfo)
                     {
                         string symbol = item[0];
                         double tickSize = double.Parse(item[6]);
                         // The same input and output folders and the same trailing arguments are
                         // reused for every symbol; only the symbol and tick size change per row.
-                        Helper.BackAdjust1MBar($@"..\{args[2]}", $@"..\{args[3]}", symbol, tickSize, int.Parse(args[4]), bool.Parse(args[5]));
+                        Helper.BackAdjust1MBar($@"../{args[2]}", $@"../{args[3]}", symbol, tickSize, int.Parse(args[4]), bool.Parse(args[5]));
                     }
                 }
                 if (args[0].ToLower() == "filterbyminfiles")
                 {
-                    Helper.RemoveDateFolderAccordingToFileNumber($@"..\{args[1]}", int.Parse(args[2]));
+                    Helper.RemoveDateFolderAccordingToFileNumber($@"../{args[1]}", int.Parse(args[2]));
                 }
                 if (args[0].ToLower() == "filterbysymbol")
                 {
-                    Helper.FilteData($@"..\{args[1]}", $@"..\{args[2]}", args[3]);
+                    Helper.FilteData($@"../{args[1]}", $@"../{args[2]}", args[3]);
                 }
                 if (args[0].ToLower() == "splitwithgics")
                 {
                     // Unlike the other commands, this one uses fixed Input and Output folders
                     // under the current directory.
-                    Helper.SplitWithGicsList(@".\Input", @".\Output", int.Parse(args[1]), int.Parse(args[2]));
+                    Helper.SplitWithGicsList(@"./Input", @"./Output", int.Parse(args[1]), int.Parse(args[2]));
                 }
                 if (args[0].ToLower() == "1mintodaily")
                 {
-                    Helper.Convert1MinBarToDaily($@"..\{args[1]}", $@"..\{args[2]}");
+                    Helper.Convert1MinBarToDaily($@"../{args[1]}", $@"../{args[2]}");
                 }
                 if (args[0].ToLower() == "replacefile")
                 {
@@ -99,6 +100,10 @@ namespace DataEditor.Misc
                 if (args[0].ToLower() == "genbaseallocation")
                 {
                     Helper.GenerateBaseAllocation();
+                }
+                if (args[0].ToLower() == "staswind")
+                {
+                    StasWindProcessor.Process();
                 }
             }
             catch (Exception exc)

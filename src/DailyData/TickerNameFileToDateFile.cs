@@ -21,7 +21,7 @@ namespace DataEditor.Misc.DailyData
                 if (kvp.Value.Count < 1) continue;  //  檔案資料太少
                 string dateString = kvp.Key.ToString("yyyyMMdd");
                 string tradingSessionString = tickerTradingSession.GetTradingSessionString(tickerName.Split(',')[1], DateTimeConverter.ToDate(dateString)).ToString();
-                string newFileName = outputFolder.FullName + $@"\{dateString}.csv";
+                string newFileName = outputFolder.FullName + $@"/{dateString}.csv";
                 string dataTitle = tickerName + "," + tradingSessionString;
 
                 // The output folder is created before the first write, because StreamWriter does
@@ -55,7 +55,7 @@ namespace DataEditor.Misc.DailyData
             {
                 if (kvp.Value.Count < 1) continue;  //  檔案資料太少
                 string dateString = kvp.Key.ToString("yyyyMMdd");
-                string newFileName = outputFolder.FullName + $@"\{dateString}.csv";
+                string newFileName = outputFolder.FullName + $@"/{dateString}.csv";
                 string dataTitle = tickerName + "," + tickerTradingSessionString;
 
                 if (!outputFolder.Exists) outputFolder.Create();
@@ -86,7 +86,7 @@ namespace DataEditor.Misc.DailyData
                 if (kvp.Value.Count < 1) continue;  //  檔案資料太少
                 string dateString = kvp.Key.ToString("yyyyMMdd");
                 string tradingSessionString = tickerTradingSession.GetTradingSessionString(tickerName.Split(',')[1], DateTimeConverter.ToDate(dateString)).ToString();
-                string newFileName = outputFolder.FullName + $@"\{tickerName}.csv";
+                string newFileName = outputFolder.FullName + $@"/{tickerName}.csv";
 
                 if (!outputFolder.Exists) outputFolder.Create();
                 // 2.1 新增寫入標題

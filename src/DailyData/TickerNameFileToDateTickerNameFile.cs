@@ -25,7 +25,7 @@ namespace DataEditor.Misc.DailyData
                 string tradingSessionString = tickerTradingSession.GetTradingSessionString(tickerName.Split(',')[1], DateTimeConverter.ToDate(dateString)).ToString();
                 // The file is saved under a per-date subfolder, named as the ticker name plus its
                 // session string.
-                string newFileName = outputFolder.FullName + $@"\{dateString}\{tickerName + "," + tradingSessionString}.csv";
+                string newFileName = outputFolder.FullName + $@"/{dateString}/{tickerName + "," + tradingSessionString}.csv";
                 CSVEditor.Save(kvp.Value, newFileName);
 
                 Console.WriteLine(dateString + "," + tickerName);
@@ -50,7 +50,7 @@ namespace DataEditor.Misc.DailyData
                 // Adding the time to a default DateTime makes it formattable as HHmmss, giving a
                 // name like 090000-133000.
                 string tradingSessionString = (new DateTime() + startTime).ToString("HHmmss") + "-" + (new DateTime() + endTime).ToString("HHmmss");
-                string newFileName = outputFolder.FullName + $@"\{dateString}\{tickerName + "," + tradingSessionString}.csv";
+                string newFileName = outputFolder.FullName + $@"/{dateString}/{tickerName + "," + tradingSessionString}.csv";
                 CSVEditor.Save(kvp.Value, newFileName);
 
                 Console.WriteLine(dateString + "," + tickerName);
@@ -62,7 +62,7 @@ namespace DataEditor.Misc.DailyData
             foreach (KeyValuePair<DateTime, List<string[]>> kvp in dateSeries)
             {
                 string dateString = kvp.Key.ToString("yyyyMMdd");
-                string newFileName = outputFolder.FullName + $@"\{dateString}\{tickerName}.csv";
+                string newFileName = outputFolder.FullName + $@"/{dateString}/{tickerName}.csv";
                 CSVEditor.Save(kvp.Value, newFileName);
             }
         }

@@ -21,38 +21,38 @@ namespace DataEditor.Misc.DailyData.StasWindStocks
             bool processSteps=true;
             {
                 {
-                    var workPath = @"D:\VBackTest\DateFiles\Daily_ChinaStocks_StasWind\2.Processing\Daily_ChinaStocks_StasWind";
+                    var workPath = @"D:/VBackTest/DateFiles/Daily_ChinaStocks_StasWind/2.Processing/Daily_ChinaStocks_StasWind";
 
                     // Each output folder is wiped first, because later merge steps copy into them
                     // and copying fails on existing files.
-                    ClearDir(workPath + "\\1.1.OuputCsi300FuturesDailyBars");
-                    ClearDir(workPath + "\\2.1.StasWindStocksDailyMatrix");
-                    ClearDir(workPath + "\\2.2.StasWindStocks,D");
-                    ClearDir(workPath + "\\2.3.StasWindStocksIndex,D");
-                    ClearDir(workPath + "\\2.4.FuturesAndIndex,D");
-                    ClearDir(workPath + "\\3.0.StasWindStocks_2_Ver10,D");
+                    ClearDir(workPath + "/1.1.OuputCsi300FuturesDailyBars");
+                    ClearDir(workPath + "/2.1.StasWindStocksDailyMatrix");
+                    ClearDir(workPath + "/2.2.StasWindStocks,D");
+                    ClearDir(workPath + "/2.3.StasWindStocksIndex,D");
+                    ClearDir(workPath + "/2.4.FuturesAndIndex,D");
+                    ClearDir(workPath + "/3.0.StasWindStocks_2_Ver10,D");
 
 
                     ////读取中证300和沪深300指数期货的1分钟数据
-                    string inputPath = workPath + "\\1.0.InputIndexFutures1MinBars";
-                    string outputPath = workPath + "\\1.1.OuputCsi300FuturesDailyBars";
+                    string inputPath = workPath + "/1.0.InputIndexFutures1MinBars";
+                    string outputPath = workPath + "/1.1.OuputCsi300FuturesDailyBars";
                     TickerNameFileToDateTickerNameFile_1MinToDaily.ConvertTickerNameFileToDateTickerNameFile_Futures(
                         inputPath,
                         outputPath
                         , "CSI300", "CSI500", "SSE50");
                     // Must run after the 1-minute to daily conversion, because it rewrites that
                     // step's per-date files.
-                    TickerNameFileToDateTickerNameFile_ChinaFutures_DailyBars.MendUpMissingDays(workPath + "\\1.1.OuputCsi300FuturesDailyBars");
+                    TickerNameFileToDateTickerNameFile_ChinaFutures_DailyBars.MendUpMissingDays(workPath + "/1.1.OuputCsi300FuturesDailyBars");
 
                     TickerNameFileToDateTickerNameFile_StasWind_DailyBars.ConvertStockFilesToPriceList(
-                        workPath + "\\2.0.OriginalData_Splitted\\Data",
-                        workPath + "\\2.1.StasWindStocksDailyMatrix");
+                        workPath + "/2.0.OriginalData_Splitted/Data",
+                        workPath + "/2.1.StasWindStocksDailyMatrix");
 
                     processSteps = true;
-                    TickerNameFileToDateTickerNameFile_StasWind_DailyBars.ConvertStasWindStocksMatrixToDateFile(workPath + "\\2.1.StasWindStocksDailyMatrix", workPath + "\\2.2.StasWindStocks,D");
+                    TickerNameFileToDateTickerNameFile_StasWind_DailyBars.ConvertStasWindStocksMatrixToDateFile(workPath + "/2.1.StasWindStocksDailyMatrix", workPath + "/2.2.StasWindStocks,D");
 
-                    string stasWindStocksPath = workPath + "\\2.0.OriginalData_Splitted\\Data";
-                    string outputPath2 = workPath + "\\2.3.StasWindStocksIndex,D";
+                    string stasWindStocksPath = workPath + "/2.0.OriginalData_Splitted/Data";
+                    string outputPath2 = workPath + "/2.3.StasWindStocksIndex,D";
 
 
                     // Only these index codes are exported as index data.
@@ -62,16 +62,16 @@ namespace DataEditor.Misc.DailyData.StasWindStocks
                     // Futures and index data are merged first, and the result is then merged with
                     // stock data into the final folder.
                     TickerNameFileToDateTickerNameFile_StasWind_DailyBars.MergeTwoProcessedD(
-                        workPath + "\\1.1.OuputCsi300FuturesDailyBars",
-                        workPath + "\\2.3.StasWindStocksIndex,D",
-                        workPath + "\\2.4.FuturesAndIndex,D" , false);
+                        workPath + "/1.1.OuputCsi300FuturesDailyBars",
+                        workPath + "/2.3.StasWindStocksIndex,D",
+                        workPath + "/2.4.FuturesAndIndex,D" , false);
 
                     TickerNameFileToDateTickerNameFile_StasWind_DailyBars.MergeTwoProcessedD(
-                        workPath + "\\2.4.FuturesAndIndex,D",
-                        workPath + "\\2.2.StasWindStocks,D",
-                        workPath + "\\3.0.StasWindStocks_2_Ver10,D",false);
-                    GetAllUnderlyings(workPath + "\\2.1.StasWindStocksDailyMatrix");
-                    GetAllUnderlyings(workPath + "\\2.1.StasWindStocksDailyMatrix", workPath+ "\\ChinaIndexList.txt");
+                        workPath + "/2.4.FuturesAndIndex,D",
+                        workPath + "/2.2.StasWindStocks,D",
+                        workPath + "/3.0.StasWindStocks_2_Ver10,D",false);
+                    GetAllUnderlyings(workPath + "/2.1.StasWindStocksDailyMatrix");
+                    GetAllUnderlyings(workPath + "/2.1.StasWindStocksDailyMatrix", workPath+ "/ChinaIndexList.txt");
 
                 }
             }

@@ -23,7 +23,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
         /// the platform at index 1 and the code at index 2; the names must keep that shape or the
         /// index reads fail.
         /// </summary>
-        public static void ConvertTickerNameFileToDateTickerNameFile_Futures(string inputPath, string outputPath, string[] selectedSymbolArray)
+        public static void ConvertTickerNameFileToDateTickerNameFile_Futures(string inputPath, string outputPath, params string[] selectedSymbolArray)
         {
             List<string> selected = new List<string>();
             foreach (var a in selectedSymbolArray)
@@ -54,8 +54,6 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                         continue;
                     }
                     var data = CSVEditor.Open(fi.FullName);
-                    // The first row is treated as a header only by this count; the loop below
-                    // still feeds every row, header included, to the time parser.
                     if (data.Count <= 1)
                     {
                         // empty file, header only
@@ -75,7 +73,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                   
 
                     var bar = new BarFormer(); 
-                    foreach (string[] msg in data)
+                    foreach (string[] msg in data.GetRange(1, data.Count - 1))
                     {
                         var exchangeTime = ALib.DateTimeConverter.ToTime(msg[0]);
 
@@ -189,7 +187,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
         /// </summary>
         public static void ChangeWithCommonTime(string generalInfoPath, string inputPath, string outputPath)
         {
-            var generalInfoFile = generalInfoPath + "\\ProductInfo.csv";
+            var generalInfoFile = generalInfoPath + "/ProductInfo.csv";
             // Product info is semicolon separated: symbol in column 0, platform zone in column 2,
             // exchange zone in column 3. A repeated symbol fails the assertion.
             var productInfo = CSVEditor.Open(generalInfoFile, ";");
@@ -285,7 +283,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                     string time1 = tradingTimingDic[symbol].ToExchangeTime(date + commonTimes[commonTimes.Count - 1]).ToString("HHmmss.FFF");
 
                     var newTimeRange = time0 + "-" + time1;
-                    var dataOutputPath = string.Format("{0}\\SyncData\\{1}\\{2}", outputPath, dri.Name, fi.Name.Replace(tradingSessionString, newTimeRange));
+                    var dataOutputPath = string.Format("{0}/SyncData/{1}/{2}", outputPath, dri.Name, fi.Name.Replace(tradingSessionString, newTimeRange));
                     FileInfo fi_new = new FileInfo(dataOutputPath);
                     if (!fi_new.Directory.Exists)
                     {

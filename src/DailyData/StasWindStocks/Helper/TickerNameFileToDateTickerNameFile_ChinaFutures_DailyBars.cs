@@ -29,10 +29,10 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
             // Splits a ticker such as "IF1509" into its letter prefix and its digit suffix; a name
             // with no digits makes futuresName[0] throw.
             var futuresNameRegex = new Regex("(?<symbol>\\D+)(?<month>\\d+)");
-            var tickerTradingSessionReader = new TradingSessionStringReader(inputdir.FullName + "\\..\\TickerTradingSession.txt");
+            var tickerTradingSessionReader = new TradingSessionStringReader(inputdir.FullName + "/../TickerTradingSession.txt");
 
             //读取期货品种前缀对应表
-            var symbolsArray = CSVEditor.Open(inputdir.FullName + "\\..\\SymbolList.csv");
+            var symbolsArray = CSVEditor.Open(inputdir.FullName + "/../SymbolList.csv");
             var symbolDictionary = new Dictionary<string, string>();
             foreach (var symbolsRow in symbolsArray)
             {
@@ -229,7 +229,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                     foreach (string day in strArray)
                     {
                         var tick = day;
-                        var ticks = tick.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                        var ticks = tick.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
                         if (ticks.Length == 0)
                         {
                             continue;
@@ -261,7 +261,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                     foreach (string day in strArray2)
                     {
                         var tick = day;
-                        var ticks = tick.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                        var ticks = tick.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
                         if (ticks.Length == 0)
                         {
                             continue;

@@ -3,20 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using ALib.Data.CSVOperation;
-using StkActLib;
 using ALib;
-using WCLib;
 using ALib.Data.IO;
 using System.IO;
 using System.Collections;
-using ED.Tools.DataSampler;
 using ALib.Misc;
-using ED.Tools.TaqDataCenter;
-using ED.Tools.OhlcData;
-using ACumulateAdd;
-using AAddAndSubtract;
-using WC.TimeLib;
-using ALib.Math.Statistics;
 
 //The current file needs to overwrite, old copy ignored
 // Regardless if the "current folder == previous step's output folder" or not
@@ -973,9 +964,9 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                     if (line.Trim() != string.Empty)
                     {
                         // Column 1 holds the trade date. Removing the dashes gives the yyyymmdd
-                        // folder name, and the file goes to <date>\Stock_Trade_Daily_<date>.txt.
+                        // folder name, and the file goes to <date>/Stock_Trade_Daily_<date>.txt.
                         var current = line.Split("|".ToCharArray())[1].Replace("-", "");
-                        string outFilePath = string.Format("{0}\\Stock_Trade_Daily_{0}.txt", current);
+                        string outFilePath = string.Format("{0}/Stock_Trade_Daily_{0}.txt", current);
                         string outPathAndFileName = System.IO.Path.Combine(outputPath, outFilePath);
                         FileInfo outFile = new FileInfo(outPathAndFileName);
                         if (!outFile.Directory.Exists)
@@ -1021,7 +1012,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                         // ConvertStasWindIndexDataToDateFile through the "Index_Trade_Daily*.txt"
                         // pattern.
                         var current = line.Split("|".ToCharArray())[1].Replace("-", "");
-                        string outFilePath = string.Format("{0}\\Index_Trade_Daily_{0}.txt", current);
+                        string outFilePath = string.Format("{0}/Index_Trade_Daily_{0}.txt", current);
                         string outPathAndFileName = System.IO.Path.Combine(outputPath, outFilePath);
                         FileInfo outFile = new FileInfo(outPathAndFileName);
                         if (!outFile.Directory.Exists)
@@ -1073,7 +1064,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                     if (line.Trim() != string.Empty)
                     {
                         var current = line.Split("|".ToCharArray())[1].Replace("-", "");
-                        string outFilePath = string.Format("{0}\\Fund_Flow_Daily_{0}.txt", current);
+                        string outFilePath = string.Format("{0}/Fund_Flow_Daily_{0}.txt", current);
                         string outPathAndFileName = System.IO.Path.Combine(outputPath, outFilePath);
                         FileInfo outFile = new FileInfo(outPathAndFileName);
                         if (!outFile.Directory.Exists)
@@ -1119,7 +1110,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                         var current = line.Split("|".ToCharArray())[2].Replace("-", "");
                         // There is no underscore before the date. Process_CO_Accounting matches on
                         // the "CO_Accounting" prefix, so this still matches.
-                        string outFilePath = string.Format("{0}\\CO_Accounting{0}.txt", current);
+                        string outFilePath = string.Format("{0}/CO_Accounting{0}.txt", current);
                         string outPathAndFileName = System.IO.Path.Combine(outputPath, outFilePath);
                         FileInfo outFile = new FileInfo(outPathAndFileName);
                         if (!outFile.Directory.Exists)
@@ -1180,7 +1171,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                         {
                             // The file name carries no date, unlike the other splits, and the
                             // "Index_Weight_Daily" prefix match still finds it.
-                            string outFilePath = string.Format("{0}\\Index_Weight_Daily.txt", current);
+                            string outFilePath = string.Format("{0}/Index_Weight_Daily.txt", current);
                             string outPathAndFileName = System.IO.Path.Combine(outputPath, outFilePath);
                             FileInfo outFile = new FileInfo(outPathAndFileName);
                             if (!outFile.Directory.Exists)
@@ -1226,7 +1217,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                     if (line.Trim() != string.Empty)
                     {
                         var current = line.Split("|".ToCharArray())[1].Replace("-", "");
-                        string outFilePath = string.Format("{0}\\Analyst_Pred_DailyUpdate{0}.txt", current);
+                        string outFilePath = string.Format("{0}/Analyst_Pred_DailyUpdate{0}.txt", current);
                         string outPathAndFileName = System.IO.Path.Combine(outputPath, outFilePath);
                         FileInfo outFile = new FileInfo(outPathAndFileName);
                         if (!outFile.Directory.Exists)
