@@ -23,8 +23,8 @@ namespace DataEditor.Misc.DailyData.StasWindStocks
                 {
                     var workPath = @"D:/VBackTest/DateFiles/Daily_ChinaStocks_StasWind/2.Processing/Daily_ChinaStocks_StasWind";
 
-                    // Each output folder is wiped first, because later merge steps copy into them
-                    // and copying fails on existing files.
+                    // Each output folder is wiped first, so no file of an earlier run stays in
+                    // the results.
                     ClearDir(workPath + "/1.1.OuputCsi300FuturesDailyBars");
                     ClearDir(workPath + "/2.1.StasWindStocksDailyMatrix");
                     ClearDir(workPath + "/2.2.StasWindStocks,D");
@@ -162,8 +162,8 @@ namespace DataEditor.Misc.DailyData.StasWindStocks
 
 
         /// <summary>
-        /// Deletes the folder recursively. Any failure is ignored, so a locked folder leaves stale
-        /// files behind.
+        /// Deletes the folder recursively. A failure is passed on and stops the run, so no stale
+        /// file of a locked folder mixes into the results.
         /// </summary>
         private static void ClearDir(string inputPath)
         {
@@ -179,7 +179,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks
             }
             catch (Exception)
             {
-
+                throw;
 
             }
         }
