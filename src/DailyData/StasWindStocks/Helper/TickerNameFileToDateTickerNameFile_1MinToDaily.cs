@@ -128,7 +128,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                     "o",
                     bar.Open.ToString()};
 
-                    // The open row is written even when no volume traded.
+                    // The open row is added before the volume is checked.
                     resultDic[tradingPlatformDateOne][tradingPlatformDate].Add(openMessage);
 
                     // A bar with zero volume gets no close row and, because this skips the write
@@ -289,9 +289,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                     {
                         fi_new.Directory.Create();
                     }
-                    // CopyTo without overwrite throws if the target exists, so rerunning into the
-                    // same output folder fails.
-                    fi.CopyTo(fi_new.FullName);
+                    fi.CopyTo(fi_new.FullName, true);
                 }
 
                 Console.WriteLine(date.ToString("yyyyMMdd") + " Processed");

@@ -382,13 +382,12 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                     }
                     else if (f1.Exists)
                     {
-                        // CopyTo throws if the output file already exists, so the output folder
-                        // must start without it.
-                        f1.CopyTo(fo.FullName);
+                        // Overwrites a file of that name, as the merge above does.
+                        f1.CopyTo(fo.FullName, true);
                     }
                     else if (f2.Exists)
                     {
-                        f2.CopyTo(fo.FullName);
+                        f2.CopyTo(fo.FullName, true);
                     }
                 }
             }

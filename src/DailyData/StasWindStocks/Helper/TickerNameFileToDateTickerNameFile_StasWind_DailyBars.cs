@@ -932,13 +932,12 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                     }
                     else if (file1.Exists)
                     {
-                        // CopyTo without the overwrite flag throws if the target exists, so the
-                        // output folder must not already hold a file of that name.
-                        file1.CopyTo(resFile.FullName);
+                        // Overwrites a file of that name, as the merge above does.
+                        file1.CopyTo(resFile.FullName, true);
                     }
                     else if (file2.Exists)
                     {
-                        file2.CopyTo(resFile.FullName);
+                        file2.CopyTo(resFile.FullName, true);
                     }
                 }
                 Console.WriteLine("MergeStocksAndFutures\t" + resFile.Name);
