@@ -38,7 +38,7 @@ namespace DataEditor.Misc
         /// <summary>
         /// Copies the files whose second comma field is the symbol, keeping the date folders.
         /// </summary>
-        public static void FilteData(string inputPath, string outputPath, string symbol)
+        public static void FilterData(string inputPath, string outputPath, string symbol)
         {
             DirectoryInfo inputDir = new DirectoryInfo(inputPath);
             foreach (DirectoryInfo dateDir in inputDir.GetDirectories())

@@ -74,7 +74,7 @@ namespace DataEditor.Misc
                 }
                 if (args[0].ToLower() == "filterbysymbol")
                 {
-                    Helper.FilteData($@"../{args[1]}", $@"../{args[2]}", args[3]);
+                    Helper.FilterData($@"../{args[1]}", $@"../{args[2]}", args[3]);
                 }
                 if (args[0].ToLower() == "splitwithgics")
                 {

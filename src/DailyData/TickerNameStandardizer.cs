@@ -11,7 +11,7 @@ namespace DataEditor.Misc.DailyData
         /// 期货命名以如下的形式命名：
         /// Futures,c,200605
         /// </summary>
-        public static string SandardizeFuturesName(string futuresName, string year, string monthCode)
+        public static string StandardizeFuturesName(string futuresName, string year, string monthCode)
         {
             GoodValue.Assert(year.Length == 2 || year.Length == 4);
             string year2 = null;
@@ -41,18 +41,18 @@ namespace DataEditor.Misc.DailyData
         /// 期货命名以如下的形式命名：
         /// Futures,a,200601
         /// </summary>
-        public static string SandardizeFuturesName(string underliningName, string yearMonth)
+        public static string StandardizeFuturesName(string underlyingName, string yearMonth)
         {
             // Expects YYYYMM already expanded by the caller; int.Parse throws if it is not
             // numeric.
             GoodValue.Assert(yearMonth.Length == 6);
             int monthCode = int.Parse(yearMonth);
-            string name = string.Format("Futures,{0},{1}", underliningName, yearMonth);
+            string name = string.Format("Futures,{0},{1}", underlyingName, yearMonth);
             return name;
         }
 
 
-        public static string SandardizeStocksName(string stocksName)
+        public static string StandardizeStocksName(string stocksName)
         {
 
             string name = string.Format("Stocks,{0}", stocksName);

@@ -90,12 +90,12 @@ namespace DataEditor.Misc.Tests
         [Fact]
         public void FuturesNamesExpandTwoDigitYears()
         {
-            Assert.Equal("Futures,c,200603", TickerNameStandardizer.SandardizeFuturesName("c", "06", "h"));
-            Assert.Equal("Futures,c,199812", TickerNameStandardizer.SandardizeFuturesName("c", "98", "Z"));
-            Assert.Equal("Futures,c,200601", TickerNameStandardizer.SandardizeFuturesName("c", "2006", "F"));
-            Assert.Equal("Futures,IF,202001", TickerNameStandardizer.SandardizeFuturesName("IF", "202001"));
-            Assert.ThrowsAny<Exception>(() => TickerNameStandardizer.SandardizeFuturesName("c", "6", "F"));
-            Assert.ThrowsAny<Exception>(() => TickerNameStandardizer.SandardizeFuturesName("IF", "20201"));
+            Assert.Equal("Futures,c,200603", TickerNameStandardizer.StandardizeFuturesName("c", "06", "h"));
+            Assert.Equal("Futures,c,199812", TickerNameStandardizer.StandardizeFuturesName("c", "98", "Z"));
+            Assert.Equal("Futures,c,200601", TickerNameStandardizer.StandardizeFuturesName("c", "2006", "F"));
+            Assert.Equal("Futures,IF,202001", TickerNameStandardizer.StandardizeFuturesName("IF", "202001"));
+            Assert.ThrowsAny<Exception>(() => TickerNameStandardizer.StandardizeFuturesName("c", "6", "F"));
+            Assert.ThrowsAny<Exception>(() => TickerNameStandardizer.StandardizeFuturesName("IF", "20201"));
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace DataEditor.Misc.Tests
                 Export("index.txt", "IndexId|Date|Close", "399300|2020-01-02|4050"), data);
             TickerNameFileToDateTickerNameFile_StasWind_DailyBars.SplitOriginalData_Fund_Flow_Daily(
                 Export("flow.txt", "Ticker|Date|Flow", "600000.SH|2020-01-03|7"), data);
-            TickerNameFileToDateTickerNameFile_StasWind_DailyBars.SplitOriginalData_IAnalyst_Pred_DailyUpdate(
+            TickerNameFileToDateTickerNameFile_StasWind_DailyBars.SplitOriginalData_Analyst_Pred_DailyUpdate(
                 Export("analyst.txt", "Ticker|Date|Eps", "600000.SH|2020-01-02|1.2"), data);
             TickerNameFileToDateTickerNameFile_StasWind_DailyBars.SplitOriginalData_CO_Accounting(
                 Export("accounting.txt", "Ticker|Report|Date|PB|PE|LTOTAR|" + string.Join("|", Enumerable.Range(6, 18)),

@@ -69,7 +69,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                     // the raw name without it.
                     exchange = "MM" + exchange;
 
-                    string exchangeCode = TickerNameStandardizer.SandardizeFuturesName(exchange, ric);
+                    string exchangeCode = TickerNameStandardizer.StandardizeFuturesName(exchange, ric);
                   
 
                     var bar = new BarFormer(); 

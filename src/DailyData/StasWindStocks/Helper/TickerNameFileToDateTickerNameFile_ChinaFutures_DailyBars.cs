@@ -52,13 +52,13 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                 foreach (var array in inputArray)
                 {
                     var futuresName = futuresNameRegex.Matches(array[0]);
-                    string underliningSymbol = futuresName[0].Groups["symbol"].Captures[0].Value;
+                    string underlyingSymbol = futuresName[0].Groups["symbol"].Captures[0].Value;
                     // Prefixes not listed in SymbolList.csv are dropped silently.
-                    if (!symbolDictionary.ContainsKey(underliningSymbol))
+                    if (!symbolDictionary.ContainsKey(underlyingSymbol))
                     {
                         continue;
                     }
-                    underliningSymbol = symbolDictionary[underliningSymbol];
+                    underlyingSymbol = symbolDictionary[underlyingSymbol];
                     string monthCode = futuresName[0].Groups["month"].Captures[0].Value;
 
                     // Four digits mean YYMM, e.g. "1509" becomes "201509"; three digits mean YMM
@@ -81,9 +81,9 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                             monthCode = "200" + monthCode;
                         }
                     }
-                    string futuresTickerName = TickerNameStandardizer.SandardizeFuturesName(underliningSymbol, monthCode);
+                    string futuresTickerName = TickerNameStandardizer.StandardizeFuturesName(underlyingSymbol, monthCode);
 
-                    var tsx = tickerTradingSessionReader.GetTradingSessionString(underliningSymbol);
+                    var tsx = tickerTradingSessionReader.GetTradingSessionString(underlyingSymbol);
 
                     // The session times are added to DateTime(0) only to format them as time of
                     // day; the date part is never used.
@@ -279,7 +279,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                     }
                 }
                 //==============================================
-                int dateFrorm = int.Parse(futureFile.Name.Replace(".csv", ""));
+                int dateFrom = int.Parse(futureFile.Name.Replace(".csv", ""));
                 int dateTo = int.Parse(nextDayFutureFile.Name.Replace(".csv", ""));
                 foreach (var item in newestDataOfEach)
                 {

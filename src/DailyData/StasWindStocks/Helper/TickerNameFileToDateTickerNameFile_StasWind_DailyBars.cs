@@ -344,27 +344,27 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
             const string assertDelimiter = "|";
             const string spaceDelimiter = "!";
             List<string[]> list = FilesIO.FromOneFile(file, assertDelimiter, spaceDelimiter);
-            Dictionary<string, string[]> possbileSamples = new Dictionary<string, string[]>();
+            Dictionary<string, string[]> possibleSamples = new Dictionary<string, string[]>();
             for (int i = 1; i < list.Count; ++i)
             {
                 string date = checkingDateIndex == 0 ? dirDateString : list[i][checkingDateIndex].Replace("-", "");
                 if (date != dirDateString) continue;
                 string underlying = list[i][0];
-                if (!possbileSamples.ContainsKey(underlying))
+                if (!possibleSamples.ContainsKey(underlying))
                 {
-                    possbileSamples.Add(underlying, list[i]);
+                    possibleSamples.Add(underlying, list[i]);
                 }
                 else
                 {
                     int currDateDigits = int.Parse(list[i][1].Replace("-", ""));
-                    int existingDateDigits = int.Parse(possbileSamples[underlying][1].Replace("-", ""));
+                    int existingDateDigits = int.Parse(possibleSamples[underlying][1].Replace("-", ""));
                     if (existingDateDigits < currDateDigits)
                     {
-                        possbileSamples[underlying] = list[i];
+                        possibleSamples[underlying] = list[i];
                     }
                 }
             }
-            foreach (KeyValuePair<string, string[]> kvp in possbileSamples)
+            foreach (KeyValuePair<string, string[]> kvp in possibleSamples)
                 // In our case should be 1: same with StasWaind file timestamp in file name (BUT not nesessary in all cases) BUT not nesessary in all case
                 // In others case def >= 1, then use the max in those records (i.e. dirDate is the biggest, so that updated)
             {
@@ -408,7 +408,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
             Dictionary<string, List<string>> possibleUnderlyings = new Dictionary<string, List<string>>();
             for (int i = 1; i < list.Count; ++i)
             {
-                VeryfyString(list[i]);
+                VerifyString(list[i]);
                 string indexId = list[i][0];
                 int date = int.Parse(list[i][1].Replace("-", ""));
                 string underlyingId = list[i][2];
@@ -508,7 +508,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                 // Commas are removed from column 3 first, since VerifyString rejects them and the
                 // matrix file is comma-separated. Example: "1,234.5" becomes "1234.5".
                 list[i][3] = list[i][3].Replace(",", "");
-                VeryfyString(list[i]);
+                VerifyString(list[i]);
                 
                 if (!factorDb.ContainsKey(dirDateString))
                 {
@@ -541,7 +541,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
             List<string[]> list = FilesIO.FromOneFile(file, assertDelimiter, spaceDelimiter);
             for (int i = 1; i < list.Count; ++i)
             {
-                VeryfyString(list[i]);
+                VerifyString(list[i]);
                 if (!factorDb.ContainsKey(dirDateString))
                 {
                     factorDb.Add(dirDateString, new Dictionary<string, List<string>>());
@@ -557,7 +557,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
             }
             return factorDb;
         }
-        private static void VeryfyString(string[] record)
+        private static void VerifyString(string[] record)
         {
             foreach (string line in record)
             {
@@ -740,7 +740,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                 {
                     // The raw vendor ticker is kept as the key, and only the written header uses
                     // the standardized name.
-                    string underlyingTicker = TickerNameStandardizer.SandardizeStocksName(kvp.Key); // convert to W.TickerMap X.TickerMap
+                    string underlyingTicker = TickerNameStandardizer.StandardizeStocksName(kvp.Key); // convert to W.TickerMap X.TickerMap
                     var line1 = underlyingTicker + "," + "093000-150000";
                     builder.Append(line1);
                     builder.Append("\r\n");
@@ -836,7 +836,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                 GoodValue.Assert(result.Count == 1);
                 foreach (KeyValuePair<string, List<string[]>> kvp in result[myDate])
                 {
-                    string underlyingTicker = TickerNameStandardizer.SandardizeStocksName(kvp.Key); // convert to W.TicerrMap X.TickerMap
+                    string underlyingTicker = TickerNameStandardizer.StandardizeStocksName(kvp.Key); // convert to W.TicerrMap X.TickerMap
                     var line1 = underlyingTicker + "," + "093000-150000";
                     builder.Append(line1);
                     builder.Append("\r\n");
@@ -1198,7 +1198,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                 }
             }
         }
-        public static void SplitOriginalData_IAnalyst_Pred_DailyUpdate(string inputLargeFile, string outputPath)
+        public static void SplitOriginalData_Analyst_Pred_DailyUpdate(string inputLargeFile, string outputPath)
         {
             DirectoryInfo outputDir = new DirectoryInfo(outputPath);
             if (!outputDir.Exists)
