@@ -83,18 +83,18 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                     }
                     string futuresTickerName = TickerNameStandardizer.StandardizeFuturesName(underlyingSymbol, monthCode);
 
-                    var tsx = tickerTradingSessionReader.GetTradingSessionString(underlyingSymbol);
+                    var tradingSession = tickerTradingSessionReader.GetTradingSessionString(underlyingSymbol);
 
                     // The session times are added to DateTime(0) only to format them as time of
                     // day; the date part is never used.
                     var tempDateTime = new DateTime(0);
-                    DateTime ts = tempDateTime + tsx.DayTradingStartTime;
+                    DateTime dayStart = tempDateTime + tradingSession.DayTradingStartTime;
                     // The open row is stamped one minute after the day session starts.
-                    DateTime te = ts + new TimeSpan(0, 0, 1, 0);
-                    DateTime tc = tempDateTime + tsx.DayTradingEndTime;
+                    DateTime openTime = dayStart + new TimeSpan(0, 0, 1, 0);
+                    DateTime dayEnd = tempDateTime + tradingSession.DayTradingEndTime;
 
                     // The close row is stamped five minutes before the day session ends.
-                    var tcStart = tc - new TimeSpan(0, 0, 5, 0);
+                    var closeTime = dayEnd - new TimeSpan(0, 0, 5, 0);
 
                     // Created fresh for every row, so each bar is flushed to disk on its own
                     // rather than being grouped per date.
@@ -106,11 +106,11 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                         continue;
                     }
                     var date = DateTimeConverter.ToDate(array[1]);
-                    int monthCode2 = int.Parse(date.ToString("yyyyMMdd").Substring(0, 6));
-                    int monthCode1 = int.Parse(monthCode);
+                    int barMonth = int.Parse(date.ToString("yyyyMMdd").Substring(0, 6));
+                    int contractMonth = int.Parse(monthCode);
                     // Bars dated after the contract month are dropped, e.g. a 201509 contract
                     // keeps bars up to September 2015.
-                    if (monthCode1 < monthCode2)
+                    if (contractMonth < barMonth)
                     {
                         continue;
                     }
@@ -131,42 +131,39 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                     var low = double.Parse(array[4]);
                     var close = double.Parse(array[5]);
                     var volume = double.Parse(array[7]);
-                    // The close doubles as the last price, so high and low are widened below to
-                    // include it.
-                    var oi = close;
 
                     // Non-positive prices are dropped before scaling.
-                    if (open <= 0 || high <= 0 || low <= 0 || close <= 0 || oi <= 0)
+                    if (open <= 0 || high <= 0 || low <= 0 || close <= 0)
                     {
                         continue;
                     }
                     // With digitUnit 1 the scaling leaves prices and volume unchanged.
                     double digitUnit = 1;
-                    open = (open) * digitUnit;
-                    high = (high) * digitUnit;
-                    low = (low) * digitUnit;
+                    open *= digitUnit;
+                    high *= digitUnit;
+                    low *= digitUnit;
                     volume /= digitUnit;
 
-                    high = Math.Max(Math.Max(open, oi), high);
-                    low = Math.Min(Math.Min(open, oi), low);
+                    high = Math.Max(Math.Max(open, close), high);
+                    low = Math.Min(Math.Min(open, close), low);
 
                     // Rows with zero volume or prices at or below 0.1 are treated as no trade and
                     // skipped.
-                    if (open <= 0.1 || high <= 0.1 || low <= 0.1 || oi <= 0.1 || volume <= 0)
+                    if (open <= 0.1 || high <= 0.1 || low <= 0.1 || close <= 0.1 || volume <= 0)
                     {
                         continue;
                     }
 
-                    GoodValue.Assert((open <= high && oi <= high && low <= open && low <= oi));
-                    GoodValue.Assert((volume >= 0));
-                    GoodValue.Assert((low > 0));
+                    GoodValue.Assert(open <= high && close <= high && low <= open && low <= close);
+                    GoodValue.Assert(volume >= 0);
+                    GoodValue.Assert(low > 0);
                     // Open row layout: time, "o", open. Close row layout: time, "c", open, high,
-                    // low, last, volume.
-                    var openArray = new string[] { te.ToString("HHmmss.FFF"), "o", open.ToString() };
+                    // low, close, volume.
+                    var openArray = new string[] { openTime.ToString("HHmmss.FFF"), "o", open.ToString() };
 
                     dayData[date].Add(openArray);
 
-                    var closeArray = new string[] { tcStart.ToString("HHmmss.FFF"), "c", open.ToString(), high.ToString(), low.ToString(), oi.ToString(), volume.ToString() };
+                    var closeArray = new string[] { closeTime.ToString("HHmmss.FFF"), "c", open.ToString(), high.ToString(), low.ToString(), close.ToString(), volume.ToString() };
                     dayData[date].Add(closeArray);
 
 
@@ -221,15 +218,14 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
 
                 //==============================================
                 Dictionary<string, string> newestDataOfEach = new Dictionary<string, string>();
-                using (StreamReader objReader2 = new StreamReader(futureFile.FullName))
+                using (StreamReader reader = new StreamReader(futureFile.FullName))
                 {
                     // Records are separated by '|'; each has a header line and at least two data
                     // lines, or indexing ticks[2] throws.
-                    string[] strArray = objReader2.ReadToEnd().Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
-                    foreach (string day in strArray)
+                    string[] records = reader.ReadToEnd().Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+                    foreach (string record in records)
                     {
-                        var tick = day;
-                        var ticks = tick.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+                        var ticks = record.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
                         if (ticks.Length == 0)
                         {
                             continue;
@@ -243,11 +239,11 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
 
                         // The carried bar is flat: every price is the previous close (data[5]) and
                         // volume is 0.
-                        var lastButOneBar1 = string.Format("{0},{1},{2}", dataLastButOne[0], dataLastButOne[1], data[5]);
-                        var lastBar1 = string.Format("{0},{1},{2},{3},{4},{5},{6}", data[0], data[1], data[5], data[5], data[5], data[5],0);
+                        var lastButOneBar = string.Format("{0},{1},{2}", dataLastButOne[0], dataLastButOne[1], data[5]);
+                        var lastBar = string.Format("{0},{1},{2},{3},{4},{5},{6}", data[0], data[1], data[5], data[5], data[5], data[5],0);
 
                         // Duplicate keys within one file make Add throw.
-                        newestDataOfEach.Add(key, string.Join("\r\n", ticks[0], lastButOneBar1, lastBar1));
+                        newestDataOfEach.Add(key, string.Join("\r\n", ticks[0], lastButOneBar, lastBar));
                     }
                 }
 
@@ -255,13 +251,12 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                 //==============================================
 
                 Dictionary<string, string> tobeUpdated = new Dictionary<string, string>();
-                using (StreamReader objReader3 = new StreamReader(nextDayFutureFile.FullName))
+                using (StreamReader reader = new StreamReader(nextDayFutureFile.FullName))
                 {
-                    string[] strArray2 = objReader3.ReadToEnd().Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
-                    foreach (string day in strArray2)
+                    string[] records = reader.ReadToEnd().Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+                    foreach (string record in records)
                     {
-                        var tick = day;
-                        var ticks = tick.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+                        var ticks = record.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
                         if (ticks.Length == 0)
                         {
                             continue;
@@ -304,12 +299,12 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                 }
                 // Overwrites the next day's file in place, so the carried rows feed the following
                 // iteration as well. This is a cascade across all days.
-                StreamWriter sr = new StreamWriter(nextDayFutureFile.FullName, false);
+                StreamWriter writer = new StreamWriter(nextDayFutureFile.FullName, false);
                 foreach (var item in tobeUpdated)
                 {
-                    sr.WriteLine(item.Value + "\r\n" + "|");
+                    writer.WriteLine(item.Value + "\r\n" + "|");
                 }
-                sr.Close();
+                writer.Close();
             }
         }
         /// <summary>
@@ -331,8 +326,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
             List<string> filesAll = new List<string>();
             foreach (var item in files1)
             {
-                var file = item;
-                var fileName = file.Name;
+                var fileName = item.Name;
                 if (!filesAll.Contains(fileName))
                 {
                     filesAll.Add(fileName);
@@ -341,8 +335,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
 
             foreach (var item in files2)
             {
-                var file = item;
-                var fileName = file.Name;
+                var fileName = item.Name;
                 if (!filesAll.Contains(fileName))
                 {
                     filesAll.Add(fileName);
@@ -364,7 +357,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
 
                             using (StreamReader sr2 = new StreamReader(f2.FullName))
                             {
-                                var tick = sr1.ReadToEnd() + sr2.ReadToEnd();
+                                var textCombined = sr1.ReadToEnd() + sr2.ReadToEnd();
                                 using (StreamWriter sw = new StreamWriter(fo.FullName))
                                 {
                                     if (addMmForFutures)
@@ -372,9 +365,9 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                                         // Inserts "MM" right after "Futures," in every record of
                                         // concatenated files only; copied single files are left as
                                         // they are.
-                                        tick = tick.Replace("Futures,", "Futures,MM");
+                                        textCombined = textCombined.Replace("Futures,", "Futures,MM");
                                     }
-                                    sw.Write(tick);
+                                    sw.Write(textCombined);
                                     Console.WriteLine(fo.Name);
                                 }
                             }
