@@ -57,9 +57,8 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                         // mutates the list value, so the enumeration stays valid.
                         foreach (KeyValuePair<string, List<string>> kvp in result)
                         {
-                            KeyValuePair<string, List<string>> executeKeyValuePair = kvp;
                             // After adding all items into the matrix, process other items done //must non-empty, otherwise the only allowed exception: final index do not exist, e.g,. 602899.SH is not belong to "Private Placement" sector, etc
-                            string underlyingKey = executeKeyValuePair.Key;
+                            string underlyingKey = kvp.Key;
                             #region Fund_Flow
                             if (processFundFlowResult != null && processFundFlowResult.ContainsKey(dirDateString) && processFundFlowResult[dirDateString].ContainsKey(underlyingKey))
                             {
@@ -244,12 +243,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
             // Gics.csv sits two levels above the date folder and is shared by every date. It must
             // be comma-delimited with a header row.
             string filePath = Path.Combine(dateDir.Parent.Parent.FullName, "Gics.csv");
-            Dictionary<string, Dictionary<string, List<string>>> factorDb = null;
-            {
-                factorDb = GetFactorListType5(dateDir.Name, new FileInfo(filePath));
-            }
-
-            return factorDb;
+            return GetFactorListType5(dateDir.Name, new FileInfo(filePath));
         }
         private static Dictionary<string, Dictionary<string, List<string>>> Process_Analyst_Pred_DailyUpdate(DirectoryInfo dateDir)
         {
@@ -324,9 +318,9 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                 }
                 for (int j = 0; j < samplingIndexArray.Length; ++j)
                 {
-                    string assert = list[i][samplingIndexArray[j]];
-                    VerifyString(assert);
-                    factorDb[dirDateString][underlying].Add(assert);
+                    string value = list[i][samplingIndexArray[j]];
+                    VerifyString(value);
+                    factorDb[dirDateString][underlying].Add(value);
                 }
             }
             return factorDb;
@@ -379,9 +373,9 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                 }
                 for (int j = 0; j < samplingIndexArray.Length; ++j)
                 {
-                    string assert = kvp.Value[samplingIndexArray[j]];
-                    VerifyString(assert);
-                    factorDb[dirDateString][underlying].Add(assert);
+                    string value = kvp.Value[samplingIndexArray[j]];
+                    VerifyString(value);
+                    factorDb[dirDateString][underlying].Add(value);
                 }
             }
             return factorDb;
@@ -581,16 +575,15 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                 foreach (string[] line in lines)
                 {
                     string underlying = line[0];
-                    string[] arrayDefined = line;
                     // Columns 3 to 7 and 14 follow the 51-column layout written by
                     // ConvertStockFilesToPriceList, so the stock-trade fields must stay first in
                     // that file.
-                    double p = double.Parse(arrayDefined[3]); // required column to be con verted to number
-                    double h = double.Parse(arrayDefined[4]);
-                    double l = double.Parse(arrayDefined[5]);
-                    double c = double.Parse(arrayDefined[6]);
-                    double vol = double.Parse(arrayDefined[7]);
-                    double adjClose = double.Parse(arrayDefined[14]); // adjust factor only depend on this adjusted factor (macroRelease data is build in a single dir)
+                    double p = double.Parse(line[3]); // required column to be con verted to number
+                    double h = double.Parse(line[4]);
+                    double l = double.Parse(line[5]);
+                    double c = double.Parse(line[6]);
+                    double vol = double.Parse(line[7]);
+                    double adjClose = double.Parse(line[14]); // adjust factor only depend on this adjusted factor (macroRelease data is build in a single dir)
                     
                     if (!adjFactors.ContainsKey(underlying))
                     {
@@ -674,9 +667,9 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                 DateTime open = new DateTime(2020, 1, 1, 9, 30, 0);
                 // The open bar is stamped one minute after 09:30 and the close bar five minutes
                 // before 15:00.
-                DateTime open2 = open + new TimeSpan(0, 0, 1, 0);
+                DateTime openRowTime = open + new TimeSpan(0, 0, 1, 0);
                 DateTime close = new DateTime(2020, 1, 1, 15, 0, 0);
-                DateTime close2 = close - new TimeSpan(0, 0, 5, 0);
+                DateTime closeRowTime = close - new TimeSpan(0, 0, 5, 0);
                 Dictionary<DateTime, Dictionary<string, List<string[]>>> result = new Dictionary<DateTime, Dictionary<string, List<string[]>>>();
                 for (int i = 0; i < lines.Count; i++)
                 {
@@ -712,13 +705,13 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                         // zero or negative adjusted close.
                         GoodValue.Assert(l > 0);
                         
-                        var resultM = new string[] {open2.ToString("HHmmss.FFF"), "o", p.ToString() };
+                        var resultM = new string[] {openRowTime.ToString("HHmmss.FFF"), "o", p.ToString() };
                         possibleUnderlyingMap[underlyingTicker].Add(resultM);
 
                         // The close row holds the adjusted OHLC and volume, then "2" and "10",
                         // followed by the whole raw matrix row. Readers depend on this column
                         // order.
-                        string[] resultC = new string[] { close2.ToString("HHmmss.FFF"), "c", p.ToString(), h.ToString(), l.ToString(), c.ToString(), vlw.ToString(), "2", "10" };
+                        string[] resultC = new string[] { closeRowTime.ToString("HHmmss.FFF"), "c", p.ToString(), h.ToString(), l.ToString(), c.ToString(), vlw.ToString(), "2", "10" };
                         int newLength = resultC.Length + lines[i].Length;
                         string[] resultCAndLines = new string[newLength];
                         for (int j = 0; j < resultC.Length; j++)
@@ -786,9 +779,9 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
 
                 // qote line
                 DateTime open = new DateTime(2020, 1, 1, 9, 30, 0);
-                DateTime open2 = open + new TimeSpan(0, 0, 1, 0);
+                DateTime openRowTime = open + new TimeSpan(0, 0, 1, 0);
                 DateTime close = new DateTime(2020, 1, 1, 15, 0, 0);
-                DateTime close2 = close - new TimeSpan(0, 0, 5, 0);
+                DateTime closeRowTime = close - new TimeSpan(0, 0, 5, 0);
                 Dictionary<DateTime, Dictionary<string, List<string[]>>> result = new Dictionary<DateTime, Dictionary<string, List<string[]>>>();
                 for (int i = 1; i < lines.Count; i++)
                 {
@@ -824,12 +817,12 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                     GoodValue.Assert(vlw >= 0);
                     GoodValue.Assert(l > 0);
 
-                    var resultM = new[] { open2.ToString("HHmmss.FFF"), "o", p.ToString() };
+                    var resultM = new[] { openRowTime.ToString("HHmmss.FFF"), "o", p.ToString() };
                     possibleUnderlyingMap[underlyingId].Add(resultM);
 
                     // Index close rows have 7 columns, with no "2", "10" or raw fields, unlike the
                     // stock rows.
-                    string[] resultC = { close2.ToString("HHmmss.FFF"), "c", p.ToString(), h.ToString(), l.ToString(), c.ToString(), vlw.ToString() };
+                    string[] resultC = { closeRowTime.ToString("HHmmss.FFF"), "c", p.ToString(), h.ToString(), l.ToString(), c.ToString(), vlw.ToString() };
                     possibleUnderlyingMap[underlyingId].Add(resultC);
                 }
                 StringBuilder builder = new StringBuilder();
@@ -884,8 +877,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
             List<string> fileNameList = new List<string>();
             foreach (FileInfo file in list1)
             {
-                FileInfo resFile = file;
-                string fileName = resFile.Name;
+                string fileName = file.Name;
                 if (!fileNameList.Contains(fileName))
                 {
                     fileNameList.Add(fileName);
@@ -893,8 +885,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
             }
             foreach (FileInfo file in list2)
             {
-                FileInfo resFile = file;
-                string fileName = resFile.Name;
+                string fileName = file.Name;
                 if (!fileNameList.Contains(fileName))
                 {
                     fileNameList.Add(fileName);
@@ -1043,8 +1034,8 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
         {
             // Rejects every character this class uses as a separator (| , ! @ # $ : ;), so nested
             // "@" and ":" cells can be split back apart.
-            bool bl = line.Contains(@"|") || line.Contains(@",") || line.Contains(@"!") || line.Contains(@"@") || line.Contains(@"#") || line.Contains(@"$") || line.Contains(":") || line.Contains(@";");
-            GoodValue.Assert(!bl);
+            bool hasSeparator = line.Contains(@"|") || line.Contains(@",") || line.Contains(@"!") || line.Contains(@"@") || line.Contains(@"#") || line.Contains(@"$") || line.Contains(":") || line.Contains(@";");
+            GoodValue.Assert(!hasSeparator);
         }
 
         public static void SplitOriginalData_Fund_Flow_Daily(string inputLargeFile, string outputPath)
