@@ -17,64 +17,56 @@ namespace DataEditor.Misc.DailyData.StasWindStocks
     {
         public static void Process()
         {
+            var workPath = @"D:/VBackTest/DateFiles/Daily_ChinaStocks_StasWind/2.Processing/Daily_ChinaStocks_StasWind";
 
-            bool processSteps=true;
-            {
-                {
-                    var workPath = @"D:/VBackTest/DateFiles/Daily_ChinaStocks_StasWind/2.Processing/Daily_ChinaStocks_StasWind";
-
-                    // Each output folder is wiped first, so no file of an earlier run stays in
-                    // the results.
-                    ClearDir(workPath + "/1.1.OuputCsi300FuturesDailyBars");
-                    ClearDir(workPath + "/2.1.StasWindStocksDailyMatrix");
-                    ClearDir(workPath + "/2.2.StasWindStocks,D");
-                    ClearDir(workPath + "/2.3.StasWindStocksIndex,D");
-                    ClearDir(workPath + "/2.4.FuturesAndIndex,D");
-                    ClearDir(workPath + "/3.0.StasWindStocks_2_Ver10,D");
+            // Each output folder is wiped first, so no file of an earlier run stays in
+            // the results.
+            ClearDir(workPath + "/1.1.OuputCsi300FuturesDailyBars");
+            ClearDir(workPath + "/2.1.StasWindStocksDailyMatrix");
+            ClearDir(workPath + "/2.2.StasWindStocks,D");
+            ClearDir(workPath + "/2.3.StasWindStocksIndex,D");
+            ClearDir(workPath + "/2.4.FuturesAndIndex,D");
+            ClearDir(workPath + "/3.0.StasWindStocks_2_Ver10,D");
 
 
-                    ////读取中证300和沪深300指数期货的1分钟数据
-                    string inputPath = workPath + "/1.0.InputIndexFutures1MinBars";
-                    string outputPath = workPath + "/1.1.OuputCsi300FuturesDailyBars";
-                    TickerNameFileToDateTickerNameFile_1MinToDaily.ConvertTickerNameFileToDateTickerNameFile_Futures(
-                        inputPath,
-                        outputPath
-                        , "CSI300", "CSI500", "SSE50");
-                    // Must run after the 1-minute to daily conversion, because it rewrites that
-                    // step's per-date files.
-                    TickerNameFileToDateTickerNameFile_ChinaFutures_DailyBars.MendUpMissingDays(workPath + "/1.1.OuputCsi300FuturesDailyBars");
+            ////读取中证300和沪深300指数期货的1分钟数据
+            string inputPath = workPath + "/1.0.InputIndexFutures1MinBars";
+            string outputPath = workPath + "/1.1.OuputCsi300FuturesDailyBars";
+            TickerNameFileToDateTickerNameFile_1MinToDaily.ConvertTickerNameFileToDateTickerNameFile_Futures(
+                inputPath,
+                outputPath
+                , "CSI300", "CSI500", "SSE50");
+            // Must run after the 1-minute to daily conversion, because it rewrites that
+            // step's per-date files.
+            TickerNameFileToDateTickerNameFile_ChinaFutures_DailyBars.MendUpMissingDays(workPath + "/1.1.OuputCsi300FuturesDailyBars");
 
-                    TickerNameFileToDateTickerNameFile_StasWind_DailyBars.ConvertStockFilesToPriceList(
-                        workPath + "/2.0.OriginalData_Splitted/Data",
-                        workPath + "/2.1.StasWindStocksDailyMatrix");
+            TickerNameFileToDateTickerNameFile_StasWind_DailyBars.ConvertStockFilesToPriceList(
+                workPath + "/2.0.OriginalData_Splitted/Data",
+                workPath + "/2.1.StasWindStocksDailyMatrix");
 
-                    processSteps = true;
-                    TickerNameFileToDateTickerNameFile_StasWind_DailyBars.ConvertStasWindStocksMatrixToDateFile(workPath + "/2.1.StasWindStocksDailyMatrix", workPath + "/2.2.StasWindStocks,D");
+            TickerNameFileToDateTickerNameFile_StasWind_DailyBars.ConvertStasWindStocksMatrixToDateFile(workPath + "/2.1.StasWindStocksDailyMatrix", workPath + "/2.2.StasWindStocks,D");
 
-                    string stasWindStocksPath = workPath + "/2.0.OriginalData_Splitted/Data";
-                    string outputPath2 = workPath + "/2.3.StasWindStocksIndex,D";
+            string stasWindStocksPath = workPath + "/2.0.OriginalData_Splitted/Data";
+            string indexOutputPath = workPath + "/2.3.StasWindStocksIndex,D";
 
 
-                    // Only these index codes are exported as index data.
-                    string[] indexIncludes = new string[] { "399300", "000905", "000016" };
-                    TickerNameFileToDateTickerNameFile_StasWind_DailyBars.ConvertStasWindIndexDataToDateFile(stasWindStocksPath, outputPath2,indexIncludes);
+            // Only these index codes are exported as index data.
+            string[] indexIncludes = new string[] { "399300", "000905", "000016" };
+            TickerNameFileToDateTickerNameFile_StasWind_DailyBars.ConvertStasWindIndexDataToDateFile(stasWindStocksPath, indexOutputPath,indexIncludes);
 
-                    // Futures and index data are merged first, and the result is then merged with
-                    // stock data into the final folder.
-                    TickerNameFileToDateTickerNameFile_StasWind_DailyBars.MergeTwoProcessedD(
-                        workPath + "/1.1.OuputCsi300FuturesDailyBars",
-                        workPath + "/2.3.StasWindStocksIndex,D",
-                        workPath + "/2.4.FuturesAndIndex,D" , false);
+            // Futures and index data are merged first, and the result is then merged with
+            // stock data into the final folder.
+            TickerNameFileToDateTickerNameFile_StasWind_DailyBars.MergeTwoProcessedD(
+                workPath + "/1.1.OuputCsi300FuturesDailyBars",
+                workPath + "/2.3.StasWindStocksIndex,D",
+                workPath + "/2.4.FuturesAndIndex,D" , false);
 
-                    TickerNameFileToDateTickerNameFile_StasWind_DailyBars.MergeTwoProcessedD(
-                        workPath + "/2.4.FuturesAndIndex,D",
-                        workPath + "/2.2.StasWindStocks,D",
-                        workPath + "/3.0.StasWindStocks_2_Ver10,D",false);
-                    GetAllUnderlyings(workPath + "/2.1.StasWindStocksDailyMatrix");
-                    GetAllUnderlyings(workPath + "/2.1.StasWindStocksDailyMatrix", workPath+ "/ChinaIndexList.txt");
-
-                }
-            }
+            TickerNameFileToDateTickerNameFile_StasWind_DailyBars.MergeTwoProcessedD(
+                workPath + "/2.4.FuturesAndIndex,D",
+                workPath + "/2.2.StasWindStocks,D",
+                workPath + "/3.0.StasWindStocks_2_Ver10,D",false);
+            GetAllUnderlyings(workPath + "/2.1.StasWindStocksDailyMatrix");
+            GetAllUnderlyings(workPath + "/2.1.StasWindStocksDailyMatrix", workPath+ "/ChinaIndexList.txt");
         }
 
         /// <summary>
@@ -84,23 +76,23 @@ namespace DataEditor.Misc.DailyData.StasWindStocks
         private static void GetAllUnderlyings(string inputPath)
         {
             DirectoryInfo inputDirectoryInfo = new DirectoryInfo(inputPath);
-            var files1 = Dir.GetAllFiles(new DirectoryInfo(inputPath), "*.csv");
-            List<string> filesAll = new List<string>();
-            foreach (var item in files1)
+            var files = Dir.GetAllFiles(inputDirectoryInfo, "*.csv");
+            List<string> underlyings = new List<string>();
+            foreach (var item in files)
             {
                 var array = CSVEditor.Open(item.FullName, Encoding.Default);
                 foreach (var a in array)
                 {
                     var symbol = a[0];
-                    if (!filesAll.Contains(symbol))
+                    if (!underlyings.Contains(symbol))
                     {
-                        filesAll.Add(symbol);
+                        underlyings.Add(symbol);
                     }
                 }
                 Console.WriteLine("Processed\t" + item.Name);
             }
 
-            FilesIO.ToOneFile(filesAll, new FileInfo(Path.Combine(inputDirectoryInfo.Parent.FullName, "AllUnderlying.txt")),false, Encoding.Default);
+            FilesIO.ToOneFile(underlyings, new FileInfo(Path.Combine(inputDirectoryInfo.Parent.FullName, "AllUnderlying.txt")),false, Encoding.Default);
         }
 
         /// <summary>
@@ -121,9 +113,9 @@ namespace DataEditor.Misc.DailyData.StasWindStocks
                 }
             }
             DirectoryInfo inputDirectoryInfo = new DirectoryInfo(inputPath);
-            var files1 = Dir.GetAllFiles(new DirectoryInfo(inputPath), "*.csv");
-            List<string> filesAll = new List<string>();
-            foreach (var item in files1)
+            var files = Dir.GetAllFiles(inputDirectoryInfo, "*.csv");
+            List<string> underlyings = new List<string>();
+            foreach (var item in files)
             {
                 var array = CSVEditor.Open(item.FullName, Encoding.Default);
                 foreach (var a in array)
@@ -134,19 +126,19 @@ namespace DataEditor.Misc.DailyData.StasWindStocks
                         continue;
                     }
                     var indices = index.Split('@');
-                    foreach (var i in indices)
+                    foreach (var entry in indices)
                     {
-                        var ss = i.Split(':');
-                        if (!includeIndexList.Contains(ss[0]))
+                        var fields = entry.Split(':');
+                        if (!includeIndexList.Contains(fields[0]))
                         {
                             continue;
                         }
-                        if (ss[3].Length > 0)
+                        if (fields[3].Length > 0)
                         {
-                            var weight = double.Parse(ss[3]);
-                            if (weight > 0 && !filesAll.Contains(ss[2]))
+                            var weight = double.Parse(fields[3]);
+                            if (weight > 0 && !underlyings.Contains(fields[2]))
                             {
-                                filesAll.Add(ss[2]);
+                                underlyings.Add(fields[2]);
                             }
                         }
 
@@ -155,7 +147,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks
                 Console.WriteLine("Processed\t" + item.Name);
             }
 
-            FilesIO.ToOneFile(filesAll, new FileInfo(Path.Combine(inputDirectoryInfo.Parent.FullName, string.Format("AllUnderlying({0}).txt", indexListFileInfo.Name))),false, Encoding.Default);
+            FilesIO.ToOneFile(underlyings, new FileInfo(Path.Combine(inputDirectoryInfo.Parent.FullName, string.Format("AllUnderlying({0}).txt", indexListFileInfo.Name))),false, Encoding.Default);
 
 
         }
@@ -168,19 +160,9 @@ namespace DataEditor.Misc.DailyData.StasWindStocks
         private static void ClearDir(string inputPath)
         {
             DirectoryInfo inputDirectoryInfo = new DirectoryInfo(inputPath);
-            try
+            if (inputDirectoryInfo.Exists)
             {
-                if (inputDirectoryInfo.Exists)
-                {
-                    inputDirectoryInfo.Delete(true);
-                }
-
-
-            }
-            catch (Exception)
-            {
-                throw;
-
+                inputDirectoryInfo.Delete(true);
             }
         }
 
