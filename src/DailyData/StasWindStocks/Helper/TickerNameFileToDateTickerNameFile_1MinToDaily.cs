@@ -118,13 +118,12 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                     tradingSessionStringReader.Add(exchange, new TradingSessionString(exchangeTradingSessionString));
                     var exchangeStartTime = default(DateTime) + new TradingSessionString(exchangeTradingSessionString).DayTradingStartTime;
                     // The open message sits one minute after session start, 09:31:00, and the
-                    // close five minutes before the end, 14:55:00; both stay in exchange hours
-                    // despite the names.
-                    var tradingPlatformOpenTime = exchangeStartTime + new TimeSpan(0, 0, 1, 0);
+                    // close five minutes before the end, 14:55:00, both in exchange hours.
+                    var openTime = exchangeStartTime + new TimeSpan(0, 0, 1, 0);
                     var exchangeEndTime = default(DateTime) + new TradingSessionString(exchangeTradingSessionString).DayTradingEndTime;
-                    var tradingPlatformCloseTime = exchangeEndTime - new TimeSpan(0, 0, 5, 0);
+                    var closeTime = exchangeEndTime - new TimeSpan(0, 0, 5, 0);
 
-                    string[] openMessage = new string[] {tradingPlatformOpenTime.ToString("HHmmss.FFF"),
+                    string[] openMessage = new string[] {openTime.ToString("HHmmss.FFF"),
                     "o",
                     bar.Open.ToString()};
 
@@ -137,7 +136,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks.Helper
                     {
                         continue;
                     }
-                    string[] closeMessage = new string[] { tradingPlatformCloseTime.ToString("HHmmss.FFF"),
+                    string[] closeMessage = new string[] { closeTime.ToString("HHmmss.FFF"),
                     "c",
                     bar.Open.ToString(),
                     bar.High.ToString(),
