@@ -14,26 +14,26 @@ namespace DataEditor.Misc.DailyData
         public static string StandardizeFuturesName(string futuresName, string year, string monthCode)
         {
             GoodValue.Assert(year.Length == 2 || year.Length == 4);
-            string year2 = null;
+            string fullYear = null;
             if (year.Length == 2)
             {
                 // Two-digit years below 50 become 20xx and the rest become 19xx, e.g. "06" gives
                 // 2006 and "98" gives 1998.
                 if (int.Parse(year) < 50)
                 {
-                    year2 = "20" + year;
+                    fullYear = "20" + year;
                 }
                 else
                 {
-                    year2 = "19" + year;
+                    fullYear = "19" + year;
                 }
             }
             else
             {
-                year2 = year;
+                fullYear = year;
             }
-            var monthCode2 = FuturesMonthCode.CodeToMonth(monthCode);
-            string name = string.Format("Futures,{0},{1}{2}", futuresName, year2, monthCode2);
+            var month = FuturesMonthCode.CodeToMonth(monthCode);
+            string name = string.Format("Futures,{0},{1}{2}", futuresName, fullYear, month);
             return name;
         }
 
