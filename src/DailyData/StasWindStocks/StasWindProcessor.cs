@@ -19,8 +19,7 @@ namespace DataEditor.Misc.DailyData.StasWindStocks
         {
             var workPath = @"D:/VBackTest/DateFiles/Daily_ChinaStocks_StasWind/2.Processing/Daily_ChinaStocks_StasWind";
 
-            // Each output folder is wiped first, so no file of an earlier run stays in
-            // the results.
+            // Each output folder is wiped first, so no file of an earlier run stays in the results.
             ClearDir(workPath + "/1.1.OuputCsi300FuturesDailyBars");
             ClearDir(workPath + "/2.1.StasWindStocksDailyMatrix");
             ClearDir(workPath + "/2.2.StasWindStocks,D");
@@ -36,8 +35,8 @@ namespace DataEditor.Misc.DailyData.StasWindStocks
                 inputPath,
                 outputPath
                 , "CSI300", "CSI500", "SSE50");
-            // Must run after the 1-minute to daily conversion, because it rewrites that
-            // step's per-date files.
+            // Must run after the 1-minute to daily conversion, because it rewrites that step's
+            // per-date files.
             TickerNameFileToDateTickerNameFile_ChinaFutures_DailyBars.MendUpMissingDays(workPath + "/1.1.OuputCsi300FuturesDailyBars");
 
             TickerNameFileToDateTickerNameFile_StasWind_DailyBars.ConvertStockFilesToPriceList(
@@ -54,8 +53,8 @@ namespace DataEditor.Misc.DailyData.StasWindStocks
             string[] indexIncludes = new string[] { "399300", "000905", "000016" };
             TickerNameFileToDateTickerNameFile_StasWind_DailyBars.ConvertStasWindIndexDataToDateFile(stasWindStocksPath, indexOutputPath,indexIncludes);
 
-            // Futures and index data are merged first, and the result is then merged with
-            // stock data into the final folder.
+            // Futures and index data are merged first, and the result is then merged with stock
+            // data into the final folder.
             TickerNameFileToDateTickerNameFile_StasWind_DailyBars.MergeTwoProcessedD(
                 workPath + "/1.1.OuputCsi300FuturesDailyBars",
                 workPath + "/2.3.StasWindStocksIndex,D",
